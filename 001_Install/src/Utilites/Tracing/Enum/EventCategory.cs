@@ -1,0 +1,12 @@
+namespace Install.Utilites.Tracing.Enum
+{
+    /// <summary>
+    /// Names are sent as the event name in analytics reports.
+    /// </summary>
+    public enum EventCategory
+    {
+        None,
+        Install_SW,
+        Uninstall_SW,
+    }
+}
