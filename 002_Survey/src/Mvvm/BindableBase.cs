@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace Survey.Mvvm
 {
-	internal abstract class BindableBase : INotifyPropertyChanged
+	public abstract class BindableBase : INotifyPropertyChanged
 	{
 		[Conditional("DEBUG")]
 		[DebuggerStepThrough]

@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+namespace TraceModule
+{
+    /// <summary>
+    /// Answer of the country lookup; message is set only when the service reports an error.
+    /// </summary>
+    internal class IPResult1
+    {
+        [JsonProperty("country_name")]
+        public string country { get; set; }
+
+        public string message { get; set; }
+    }
+}
