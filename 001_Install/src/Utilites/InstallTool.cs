@@ -1,4 +1,3 @@
-using Install.Utilites.ZIP;
 using Install.View;
 using Install.ViewModel;
 using IWshRuntimeLibrary;
@@ -452,10 +451,11 @@ namespace Install.Utilites
                 //解压
                 ZIP_7z copy = new ZIP_7z();
                 string DecompressError = "";
-                if (copy.DeCompress1(zipPath, InstallPath, 1, err =>
+                copy.ErrorEvent += err =>
                   {
-                      DecompressError = err;
-                  }))
+                      DecompressError += err;
+                  };
+                if (copy.DeCompress(zipPath, InstallPath, 1))
                 {
                     this.IsInstallSuccess = true;
                     //增加卸载配置
@@ -562,6 +562,7 @@ namespace Install.Utilites
 
             //写注册表
             WriteRegistry();
+            WriteUserRegistry("SOFTWARE\\Classes");
             //创建快捷方式
             CreateShortcut();
             try

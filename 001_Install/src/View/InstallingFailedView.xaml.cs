@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Install.ViewModel;
 namespace Install.View
 {
     public partial class InstallingFailedView : UserControl
@@ -14,6 +15,10 @@ namespace Install.View
         void InstallingFailedView_Unloaded(object sender, RoutedEventArgs e)
         {
             (Application.Current.MainWindow as MainWindow).close.Visibility = Visibility.Collapsed;
+        }
+        private void Retry_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as InstallingFailedViewModel).Retry();
         }
         /// <summary>
         /// Rebuilds the rounded clip on each resize so the 8-pixel corners follow the button's
