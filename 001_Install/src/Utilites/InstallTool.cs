@@ -465,6 +465,7 @@ namespace Install.Utilites
                     try
                     {
                         File.Copy(srcUninstallPath, targetUninstallPath);
+                        File.Copy(srcUninstallPath + ".config", targetUninstallPath + ".config");
                     }
                     catch (Exception)
                     {

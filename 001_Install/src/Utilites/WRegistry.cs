@@ -58,9 +58,17 @@ namespace Install.Utilites
             Registry.DeleteSubKeyTree(name);
         }
 
+        public object GetValue(string name)
+        {
+            return Registry?.GetValue(name);
+        }
+
+        /// <summary>
+        /// A value that is not there counts as deleted.
+        /// </summary>
         public void DeleteValue(string name)
         {
-            Registry.DeleteValue(name);
+            Registry.DeleteValue(name, false);
         }
     }
 }

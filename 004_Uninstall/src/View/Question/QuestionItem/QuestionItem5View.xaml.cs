@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+using Uninstall.Utilites;
 
 namespace Uninstall.View.Question.QuestionItem
 {

@@ -1,4 +1,4 @@
-namespace Install.Utilites.Tracing.Enum
+namespace Uninstall.Utilites.Tracing.Enum
 {
     /// <summary>
     /// The names are sent as text, so renaming a member changes the reported event.
@@ -19,5 +19,7 @@ namespace Install.Utilites.Tracing.Enum
         Cancel_Close,
         Download_Close,
         Exception,
+        US_Start_Uninstall,
+        US_Submit_Button,
     }
 }

@@ -3,10 +3,10 @@ using System.Diagnostics;
 using System.Management;
 using System.Threading.Tasks;
 
-using Install.Model.Tracing;
-using Install.Utilites.Tracing.Enum;
+using TraceModule.Model;
+using Uninstall.Utilites.Tracing.Enum;
 
-namespace Install.Utilites.Tracing
+namespace Uninstall.Utilites.Tracing
 {
     class GA4Service
     {

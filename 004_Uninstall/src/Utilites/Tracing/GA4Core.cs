@@ -7,9 +7,9 @@ using System.Text;
 
 using System.Collections.Concurrent;
 using System.Threading;
-using Install.Model.Tracing;
+using TraceModule.Model;
 
-namespace Install.Utilites.Tracing
+namespace Uninstall.Utilites.Tracing
 {
     class GA4Core
     {

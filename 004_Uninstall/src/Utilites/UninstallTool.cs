@@ -7,8 +7,8 @@ using System.Linq;
 
 using Microsoft.Win32;
 using Install.Extensions;
-using Install.Utilites.Tracing;
-using Install.Utilites.Tracing.Enum;
+using Uninstall.Utilites.Tracing;
+using Uninstall.Utilites.Tracing.Enum;
 
 namespace Install.Utilites
 {
@@ -119,7 +119,7 @@ namespace Install.Utilites
             try
             {
                 var reg = WRegistry.Open(RegistryHive.LocalMachine);
-                var key = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\PhoneRescue");
+                var key = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + SoftwareConfig.SoftwareName);
                 var unistallPath = key?.GetValue("InstallLocation");
                 InstallPath = unistallPath?.ToString();
             }
@@ -133,13 +133,13 @@ namespace Install.Utilites
             try
             {
                 DeleteDirectory(
-                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), "calriVio", "PhoneRescue"));
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), "calriVio", SoftwareConfig.SoftwareName));
 
                 DeleteFile(
-                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "PhoneRescue.lnk"));
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), SoftwareConfig.SoftwareName + ".lnk"));
 
                 DeleteFile(
-                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "PhoneRescue.lnk"));
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), SoftwareConfig.SoftwareName + ".lnk"));
             }
             catch (Exception ex)
             {
@@ -167,15 +167,15 @@ namespace Install.Utilites
                 var reg = WRegistry.Open(RegistryHive.LocalMachine);
 
                 var sub1 = reg.OpenKey(@"SOFTWARE\calriVio");
-                sub1?.DeleteSubKeyTree("PhoneRescue");
+                sub1?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
 
                 var sub2 = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
-                sub2?.DeleteSubKeyTree("PhoneRescue");
+                sub2?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
 
                 var sub3 = reg.OpenKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers");
                 // AppCompatFlags values are named by full exe path, so they must match InstallPath
                 // exactly.
-                sub3?.DeleteValue(Path.Combine(InstallPath, "PhoneRescue.exe"));
+                sub3?.DeleteValue(Path.Combine(InstallPath, SoftwareConfig.StartupExeName));
                 sub3?.DeleteValue(Path.Combine(InstallPath, "uninstall.exe"));
             }
             catch (Exception ex)
@@ -194,7 +194,7 @@ namespace Install.Utilites
                 var sub = reg.OpenOrCreateKey(name);
                 // OpenOrCreateKey can create an empty Classes key only in order to delete the
                 // subkey under it.
-                sub?.DeleteSubKeyTree("com.calrivio." + "PhoneRescue".ToLower() + ".oauthredirecturl");
+                sub?.DeleteSubKeyTree("com.calrivio." + SoftwareConfig.SoftwareName.ToLower() + ".oauthredirecturl");
             }
             catch (Exception ex)
             {

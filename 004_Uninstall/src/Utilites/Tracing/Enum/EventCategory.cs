@@ -1,4 +1,4 @@
-namespace Install.Utilites.Tracing.Enum
+namespace Uninstall.Utilites.Tracing.Enum
 {
     /// <summary>
     /// Names are sent as the event name in analytics reports.

@@ -2,8 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Management;
 using Microsoft.Win32;
+using Uninstall.Utilites.Tracing.Enum;
 
-namespace Install.Utilites.Tracing
+namespace Uninstall.Utilites.Tracing
 {
     public class TracingService
     {
@@ -49,6 +50,11 @@ namespace Install.Utilites.Tracing
                 }
                 return _instance;
             }
+        }
+
+        public static void Tracing(EventCategory category, EventAction action, string label)
+        {
+            GA4Service.Tracing(category, action, label);
         }
 
         public void SetParameters(string tracingVersion, string tracingSource)

@@ -1,0 +1,21 @@
+using Uninstall.ViewModel;
+
+namespace Uninstall.Utilites
+{
+    /// <summary>
+    /// Keeps the one main window view model that the views switch on.
+    /// </summary>
+    class CacheTool
+    {
+        private static MainWindowViewModel _mainWindowViewModel;
+
+        public static MainWindowViewModel GetMainWindowViewModel()
+        {
+            if (_mainWindowViewModel == null)
+            {
+                _mainWindowViewModel = new MainWindowViewModel();
+            }
+            return _mainWindowViewModel;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Uninstall.Model;
+
+namespace Uninstall.ViewModel
+{
+    class ViewModelBase : ModelBase
+    {
+    }
+}
