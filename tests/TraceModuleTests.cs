@@ -28,5 +28,13 @@ namespace Tests
             Assert.Null(p["event_value"]);
             Assert.Equal("Official", GA4Service.Instance.PSource);
         }
+
+        [Fact]
+        public void CountryAnswerIsReadByItsFieldNameAndBadAnswersGiveNothing()
+        {
+            Assert.Equal("Germany", GA4Core.DeserializeObject<IPResult1>("{\"ip\":\"1.2.3.4\",\"country_name\":\"Germany\"}").country);
+            Assert.Equal("Invalid key", GA4Core.DeserializeObject<IPResult1>("{\"message\":\"Invalid key\"}").message);
+            Assert.Null(GA4Core.DeserializeObject<IPResult1>("<html>"));
+        }
     }
 }
