@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using Install.Utilites;
 using Xunit;
 
@@ -58,6 +59,12 @@ namespace Tests
 
             string target = Path.Combine(work, "out");
             Directory.CreateDirectory(target);
+            var release = typeof(InstallTool).GetMethod("ReleasseResource", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True((bool)release.Invoke(InstallTool.Instance, new object[] { "7z.exe", target }));
+            Assert.True((bool)release.Invoke(InstallTool.Instance, new object[] { "setup.ico", target }));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z.exe")), File.ReadAllBytes(Path.Combine(target, "7z.exe")));
+            Assert.True(File.Exists(Path.Combine(target, "setup.ico")));
+
             var zip = new ZIP_7z();
             Assert.True(zip.DeCompress(Path.Combine(work, "package.7z"), target, 1));
             Assert.Equal("payload", File.ReadAllText(Path.Combine(target, "app.txt")));
