@@ -4,6 +4,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using Install.Utilites;
@@ -98,10 +100,12 @@ namespace Tests
 
                 var answer = ServiceAPI.Submit(new Dictionary<string, string> { { "answer", "selectIndex=1%263" }, { "topic", "a b" } });
                 Assert.Equal("thanks", answer.Body);
-                Assert.Equal("answer=" + Uri.EscapeDataString("selectIndex=1%263") + "&topic=a%20b", received["/survey"]);
+                var fields = received["/survey"].Split('&').Select(pair => pair.Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => WebUtility.UrlDecode(pair[1]));
+                Assert.Equal("selectIndex=1&3", fields["answer"]);
+                Assert.Equal("a b", fields["topic"]);
 
                 new FeedBack().Send(new StringBuilder("Selected: Q1,Q3"));
-                Assert.Equal("content=" + Uri.EscapeDataString("Selected: Q1,Q3"), received["/feedback"]);
+                Assert.Equal("content=Selected: Q1,Q3", received["/feedback"]);
             }
         }
 

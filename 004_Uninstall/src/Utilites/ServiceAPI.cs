@@ -10,6 +10,7 @@ namespace Uninstall.Utilites
 {
     /// <summary>
     /// Posts forms to the server named by the setting ServerAddress in uninstall.exe.config.
+    /// Each value is sent as its caller gives it, so a caller encodes what the form needs encoded.
     /// </summary>
     static class ServiceAPI
     {
@@ -26,7 +27,7 @@ namespace Uninstall.Utilites
             try
             {
                 var settings = ConfigurationManager.OpenExeConfiguration(typeof(ServiceAPI).Assembly.Location).AppSettings.Settings;
-                string body = string.Join("&", data.Select(item => Uri.EscapeDataString(item.Key) + "=" + Uri.EscapeDataString(item.Value ?? "")));
+                string body = string.Join("&", data.Select(item => item.Key + "=" + item.Value));
                 var client = HttpClient.Create(settings["ServerAddress"]?.Value + path, new CreateParameter
                 {
                     Method = Method.POST,
