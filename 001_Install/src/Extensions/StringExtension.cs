@@ -39,6 +39,7 @@ namespace Install.Extensions
             }
             catch (Exception ex)
             {
+                Install.Utilites.LogMessage.Write("delete \"" + file + "\" ex: " + ex.Message);
             }
         }
 

@@ -1,3 +1,4 @@
+using Install.Extensions;
 using Install.View;
 using Install.ViewModel;
 using IWshRuntimeLibrary;
@@ -383,6 +384,8 @@ namespace Install.Utilites
             cmd.StandardInput.WriteLine("\"" + fileTarget + "\"   /q /norestart");
             cmd.StandardInput.Close();
             string str = cmd.StandardOutput.ReadToEnd();
+            cmd.Dispose();
+            fileTarget.EXTDeleteFile();
         }
 
         /// <summary>
@@ -657,9 +660,9 @@ namespace Install.Utilites
             Trace.TraceInformation(string.Format("roll back total files: {0}", this._rollBackList.Count));
             foreach (var file in this._rollBackList)
             {
-                if (!File.Exists(file.BackupPath))
+                if (!File.Exists(file.SourcePath))
                 {
-                    Trace.TraceInformation(string.Format("roll back break, the file <{0}> is not exists", file.BackupPath));
+                    Trace.TraceInformation(string.Format("roll back break, the file <{0}> is not exists", file.SourcePath));
                     break;
                 }
                 try
@@ -729,6 +732,7 @@ namespace Install.Utilites
             string descName = Path.Combine(targetFolder, name);
             if (File.Exists(descName))
             {
+                resFilestream.Dispose();
                 return true;
             }
             using (var so = new FileStream(descName, FileMode.CreateNew, FileAccess.ReadWrite))
@@ -742,6 +746,7 @@ namespace Install.Utilites
                     totalSize += length;
                 }
             }
+            resFilestream.Dispose();
             return true;
         }
 
@@ -967,11 +972,11 @@ namespace Install.Utilites
             }
 
 
-            foreach (var item2 in Directory.GetDirectories(InstallPath, "", SearchOption.TopDirectoryOnly))
+            foreach (var item2 in Directory.GetDirectories(InstallPath, "*", SearchOption.TopDirectoryOnly))
             {
                 try
                 {
-                    Directory.Delete(item2);
+                    Directory.Delete(item2, true);
                 }
                 catch (Exception) { }
             }

@@ -133,9 +133,10 @@ namespace Install.Utilites
                 }
 
                 result.TotalDirectories = allDirectories.Count;
-                // Targets are also counted inside their own folders, so this total counts most
-                // targets twice.
-                result.TotalProcessesFound = targetProcesses.Count + processesByDirectory.Values.Sum(list => list.Count);
+                // Targets also stand in their own folders' lists, so only the others are added
+                // from there.
+                result.TotalProcessesFound = targetProcesses.Count + processesByDirectory.Values.Sum(list =>
+                    list.Count(p => !targetProcesses.Any(t => t.ProcessId == p.ProcessId)));
             }
             catch (Exception ex)
             {
@@ -280,7 +281,7 @@ namespace Install.Utilites
                 {
                     try
                     {
-                        // Unlike the WMI LIKE query, this matches the exact name without ".exe".
+                        // Like the WMI results, this matches the exact name, here without ".exe".
                         var directProcesses = Process.GetProcessesByName(processName);
                         foreach (var process in directProcesses)
                         {
@@ -335,18 +336,24 @@ namespace Install.Utilites
                 string safeName = (processName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
                 using (var searcher = new ManagementObjectSearcher(
                     $"SELECT ProcessId, Name, ExecutablePath FROM Win32_Process WHERE Name LIKE '%{safeName}%'"))
+                using (var results = searcher.Get())
                 {
-                    foreach (ManagementObject process in searcher.Get())
+                    foreach (ManagementObject process in results)
                     {
                         try
                         {
                             string exePath = process["ExecutablePath"]?.ToString();
-                            if (!string.IsNullOrEmpty(exePath))
+                            string name = process["Name"]?.ToString();
+                            // LIKE also matches names that only contain the text, so only the
+                            // exact name, with or without ".exe", is kept.
+                            if (!string.IsNullOrEmpty(exePath) &&
+                                (string.Equals(name, processName, StringComparison.OrdinalIgnoreCase) ||
+                                 string.Equals(name, processName + ".exe", StringComparison.OrdinalIgnoreCase)))
                             {
                                 var processInfo = new ProcessInfo
                                 {
                                     ProcessId = Convert.ToInt32(process["ProcessId"]),
-                                    ProcessName = process["Name"]?.ToString(),
+                                    ProcessName = name,
                                     ExePath = exePath,
                                     Directory = Path.GetDirectoryName(exePath),
                                     FileName = Path.GetFileName(exePath)
@@ -358,6 +365,10 @@ namespace Install.Utilites
                         catch
                         {
                             // 忽略单个进程的错误
+                        }
+                        finally
+                        {
+                            process.Dispose();
                         }
                     }
                 }
@@ -408,8 +419,9 @@ namespace Install.Utilites
             {
                 using (var searcher = new ManagementObjectSearcher(
                     "SELECT ProcessId, Name, ExecutablePath FROM Win32_Process"))
+                using (var results = searcher.Get())
                 {
-                    foreach (ManagementObject process in searcher.Get())
+                    foreach (ManagementObject process in results)
                     {
                         try
                         {
@@ -432,6 +444,10 @@ namespace Install.Utilites
                         {
                             // 忽略单个进程的错误
                         }
+                        finally
+                        {
+                            process.Dispose();
+                        }
                     }
                 }
             }
@@ -450,8 +466,9 @@ namespace Install.Utilites
             {
                 using (var searcher = new ManagementObjectSearcher(
                            $"SELECT ExecutablePath FROM Win32_Process WHERE ProcessId = {processId}"))
+                using (var results = searcher.Get())
                 {
-                    foreach (var result in searcher.Get())
+                    foreach (var result in results)
                     {
                         string exePath = result["ExecutablePath"]?.ToString();
                         if (!string.IsNullOrEmpty(exePath))

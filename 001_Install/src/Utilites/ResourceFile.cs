@@ -33,9 +33,10 @@ namespace Install.Utilites
         /// </summary>
         public static bool CopyIfNotExists(string name, string saveFilePath)
         {
+            Stream sourceStream = null;
             try
             {
-                Stream sourceStream = GetStream(name);
+                sourceStream = GetStream(name);
 
                 if (File.Exists(saveFilePath))
                 {
@@ -76,6 +77,7 @@ namespace Install.Utilites
             catch (Exception ex)
             {
                 LogMessage.Write("write \"" + name + "\" to \"" + saveFilePath + "\" ex: " + ex.Message);
+                sourceStream?.Dispose();
             }
             return false;
         }

@@ -13,10 +13,9 @@ namespace Install.Utilites
         #region API
 
         /// <summary>
-        /// With no CharSet given, the runtime binds the ANSI variant and passes the strings as ANSI
-        /// text.
+        /// CharSet.Unicode binds the wide variant, so the address keeps every character.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("shell32.dll", EntryPoint = "ShellExecute")]
+        [System.Runtime.InteropServices.DllImport("shell32.dll", EntryPoint = "ShellExecute", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         private static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
 
         /// <summary>

@@ -268,6 +268,7 @@ namespace Install.Utilites
                 Trace.TraceError("Decompress error:" + ex.Message);
                 flag = false;
             }
+            process.Dispose();
             return flag;
         }
 

@@ -10,7 +10,7 @@ namespace Install.View
     {
         private DispatcherTimer timer;
         /// <summary>
-        /// Set to false on unload but never read by the timer, which keeps ticking after unload.
+        /// Set to false on unload, when the timer is stopped; nothing else reads it.
         /// </summary>
         private bool _isLoaded = true;
         /// <summary>
@@ -27,8 +27,8 @@ namespace Install.View
         private void Control_Loaded(object sender, RoutedEventArgs e)
         {
             _isLoaded = true;
-            // A new timer is created on every load; an earlier one from a previous load is not
-            // stopped here.
+            // A new timer is created on every load; the one from a previous load was stopped at
+            // unload.
             timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(3)
@@ -40,6 +40,7 @@ namespace Install.View
         private void Control_Unloaded(object sender, RoutedEventArgs e)
         {
             _isLoaded = false;
+            timer?.Stop();
         }
         /// <summary>
         /// Every 3 seconds fades the current panel out and the next in, cycling AD1, AD2, AD3, AD4
