@@ -59,6 +59,7 @@ namespace Uninstall.Utilites.HttpAPI
             // writing the body or getting the response.
             SecurityProtocolTypes();
 
+            HttpWebResponse response = null;
             try
             {
                 // 发送POST数据
@@ -73,7 +74,7 @@ namespace Uninstall.Utilites.HttpAPI
                     }
                 }
 
-                HttpWebResponse response = _request.GetResponse() as HttpWebResponse;
+                response = _request.GetResponse() as HttpWebResponse;
 
                 //http://www.w3.org/Protocols/rfc2616/rfc2616-sec6.html
                 HttpStatusCode statusCode = response.StatusCode;
@@ -87,8 +88,8 @@ namespace Uninstall.Utilites.HttpAPI
                     case HttpStatusCode.NoContent:
                     case HttpStatusCode.PartialContent:
                         Encoding encoding = Encoding.UTF8;
-                        if (!string.IsNullOrEmpty(response.ContentEncoding))
-                            encoding = Encoding.GetEncoding(response.ContentEncoding);
+                        if (!string.IsNullOrEmpty(response.CharacterSet))
+                            encoding = Encoding.GetEncoding(response.CharacterSet);
 
                         using (Stream respStream = response.GetResponseStream())
                         using (StreamReader reader = new StreamReader(respStream, encoding))
@@ -118,7 +119,7 @@ namespace Uninstall.Utilites.HttpAPI
                 {
                     // GetResponse throws for error statuses such as 404 or 500, so their body is
                     // read here as UTF-8.
-                    HttpWebResponse response = ex.Response as HttpWebResponse;
+                    response = ex.Response as HttpWebResponse;
 
                     HttpStatusCode statusCode = response.StatusCode;
                     string statusDescription = statusCode.ToString();
@@ -134,6 +135,7 @@ namespace Uninstall.Utilites.HttpAPI
             }
             catch (Exception)
             {
+                response?.Close();
             }
             // This is null when the status was not listed above or when an exception other than
             // WebException was raised.

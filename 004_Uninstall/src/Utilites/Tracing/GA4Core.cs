@@ -14,6 +14,7 @@ namespace Uninstall.Utilites.Tracing
     class GA4Core
     {
         private static GA4Core _instance;
+        private static object _lockInit = new object();
 
         private Assembly _json;
 
@@ -21,11 +22,15 @@ namespace Uninstall.Utilites.Tracing
         {
             get
             {
-                // This singleton has no lock, unlike the others, so calls from two task threads at
-                // once could create two instances.
+                // Checked again under the lock, so calls from two task threads at once create one
+                // instance.
                 if (_instance == null)
                 {
-                    _instance = new GA4Core();
+                    lock (_lockInit)
+                    {
+                        if (_instance == null)
+                            _instance = new GA4Core();
+                    }
                 }
                 return _instance;
             }
@@ -99,9 +104,11 @@ namespace Uninstall.Utilites.Tracing
                     CommitToGA4(postData);
                 }
 
-                // An event queued between the last dequeue and this reset waits until the next
-                // commit starts a sender.
+                // An event queued between the last dequeue and this reset found the flag still set,
+                // so a new sender is started for it.
                 _isSubmiting = false;
+                if (!events.IsEmpty)
+                    Submit();
             })
             { Name = "SubmitGA" }.Start();
         }
@@ -126,6 +133,7 @@ namespace Uninstall.Utilites.Tracing
                 return;
 
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
+            HttpWebResponse response = null;
             request.Method = "POST";
             request.ContentType = "application/json";
 
@@ -144,9 +152,9 @@ namespace Uninstall.Utilites.Tracing
                     }
                 }
 
-                // Non-success codes throw WebException here, and it is caught and traced, so
-                // failures never reach callers.
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                // Non-success codes throw WebException here, and it is caught, traced and its
+                // response closed, so failures never reach callers.
+                response = request.GetResponse() as HttpWebResponse;
                 var strCode = response.StatusCode.ToString();
                 string charSet = response.CharacterSet;
                 Encoding encoding = Encoding.UTF8;
@@ -172,6 +180,8 @@ namespace Uninstall.Utilites.Tracing
             catch (Exception ex)
             {
                 Trace.TraceWarning($"Commit GA4 Warning:{ex}");
+                response?.Close();
+                (ex as WebException)?.Response?.Close();
             }
         }
     }

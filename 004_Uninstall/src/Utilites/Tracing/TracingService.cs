@@ -73,9 +73,11 @@ namespace Uninstall.Utilites.Tracing
             string result = "";
             try
             {
-                var mo = new ManagementObject("win32_logicaldisk.deviceid=\"c:\"");
-                // The C: volume serial is the id; it changes when the drive is reformatted.
-                result = mo.Properties["VolumeSerialNumber"].Value.ToString().Trim();
+                using (var mo = new ManagementObject("win32_logicaldisk.deviceid=\"c:\""))
+                {
+                    // The C: volume serial is the id; it changes when the drive is reformatted.
+                    result = mo.Properties["VolumeSerialNumber"].Value.ToString().Trim();
+                }
             }
             catch (Exception ex)
             {

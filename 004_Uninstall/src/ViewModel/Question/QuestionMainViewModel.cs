@@ -182,8 +182,12 @@ namespace Uninstall.ViewModel.Question
                             if (!string.IsNullOrEmpty(s))
                             {
                                 suggest = s;
-                                // The free text is appended raw, right after whatever came before
-                                // it.
+                                // Question 6 drops the separator after its last sub-answer, so it
+                                // is put back before the free text, which is appended raw.
+                                if (!answerIndexs.EndsWith("%26") && answerIndexs != "selectIndex=")
+                                {
+                                    answerIndexs += "%26";
+                                }
                                 answerIndexs += "suggest=" + s;
                             }
                         }

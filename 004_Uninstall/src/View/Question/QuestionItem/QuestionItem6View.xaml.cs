@@ -83,6 +83,17 @@ namespace Uninstall.View.Question.QuestionItem
         }
 
         /// <summary>
+        /// Drops the submit code of a box that is unchecked, so that "Q6_3" removes "6_3".
+        /// </summary>
+        private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            if (sender is CheckBox chk)
+            {
+                _dic.Remove(chk.Name.Substring(1));
+            }
+        }
+
+        /// <summary>
         /// Marks the mouse-down as handled so clicks inside the sub-list do not bubble up to the
         /// enclosing question row.
         /// </summary>
