@@ -14,13 +14,21 @@ namespace TraceModule
 	class GA4Core
 	{
 		static GA4Core _instance = null;
+		static object _lockInit = new object();
 		public bool IsCanSubmitGA { get; internal set; }
 
 		internal static GA4Core Instance {
 			get{ 
 				if (_instance == null) 
 				{
-					_instance = new GA4Core();
+					// Checked again under the lock so that two first calls at once create one instance.
+					lock (_lockInit)
+					{
+						if (_instance == null)
+						{
+							_instance = new GA4Core();
+						}
+					}
 				}
 
 				return _instance;
@@ -88,7 +96,8 @@ namespace TraceModule
 			}
 
 			// Sends queued events one at a time until the queue is empty, then clears the flag so
-			// the next CommitGA starts a new thread.
+			// the next CommitGA starts a new thread; an event queued just before the flag was
+			// cleared starts one at once.
 			new Thread (() => 
 				{
 					while(true)
@@ -104,6 +113,10 @@ namespace TraceModule
 						CommitToGA4 (postData);
 					}
 					_isSubmiting = false; 
+					if (!events.IsEmpty)
+					{
+						Submit();
+					}
 				}) { Name = "SubmitGA" }.Start ();
 		}
 
@@ -165,6 +178,7 @@ namespace TraceModule
 			}
 
 			HttpWebRequest http = WebRequest.Create (url) as HttpWebRequest;
+			HttpWebResponse response = null;
 
 			http.Method = "POST";
 			http.ContentType = "application/json";
@@ -182,7 +196,7 @@ namespace TraceModule
 					}
 				}
 
-				HttpWebResponse response = http.GetResponse () as HttpWebResponse;
+				response = http.GetResponse () as HttpWebResponse;
 
 				response.StatusCode.ToString();
 				string coding = response.CharacterSet;
@@ -207,8 +221,12 @@ namespace TraceModule
 					response.Close ();
 				}
 			} catch(Exception ex) {
-				// Failed posts are logged and not retried.
+				// Failed posts are logged and not retried; their responses are closed.
 				Trace.TraceWarning(string.Format("Commit GA4 Warning:{0}" , ex));
+				if (response != null) {
+					response.Close ();
+				}
+				(ex as WebException)?.Response?.Close ();
 			}         
 		}
 
