@@ -20,7 +20,7 @@ namespace Install
         public static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);
         [DllImport("user32.dll")]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
-        private const int SW_SHOWNOMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
         public App()
         {
             // Registered before any request is made so every HTTPS call in the process goes
@@ -148,12 +148,12 @@ namespace Install
             return sslPolicyErrors == SslPolicyErrors.None;
         }
         /// <summary>
-        /// Restores the window of the other copy with SW_SHOWNOMAL, then asks for it to be the
+        /// Restores the window of the other copy with SW_SHOWNORMAL, then asks for it to be the
         /// foreground window.
         /// </summary>
         public static void HandleRunningInstanceForeground(Process instance)
         {
-            ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNOMAL);
+            ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
             SetForegroundWindow(instance.MainWindowHandle);
         }
     }

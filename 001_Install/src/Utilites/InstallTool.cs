@@ -293,12 +293,10 @@ namespace Install.Utilites
             bool isExist = false;
             try
             {
-                string exeName = $"{name}.exe";
                 string key = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\FocuSee";
 
                 var reg = WRegistry.Open(RegistryHive.LocalMachine).OpenKey(key);
-                string str = string.Empty;
-                var res = reg.OpenKey(str);
+                reg.OpenKey(string.Empty);
                 isExist = true;
             }
             catch
@@ -423,8 +421,8 @@ namespace Install.Utilites
                 LogMessage.Write(string.Format("download 7z......"));
 
                 //下载 7z
-                DownloadManager _configFile = new DownloadManager();
-                downloadSuccess = DownloadOrder(downloadSuccess, zipPath, _configFile, err =>
+                DownloadManager downloadManager = new DownloadManager();
+                downloadSuccess = DownloadOrder(downloadSuccess, zipPath, downloadManager, err =>
                 {
                     downloadResultLable = err;
                 });
@@ -433,10 +431,9 @@ namespace Install.Utilites
             catch (Exception ex)
             {
                 LogMessage.Write("download 7z exception: " + ex.Message);
-                string dd = "download_result=" + ex.Message; ;
                 TraceModule.TracingUserAction.Instance.SubmitAction(TraceModule.Enum.EventCategory.Installer,
                                                                     TraceModule.Enum.EventAction.download_result,
-                                                                    dd);
+                                                                    "download_result=" + ex.Message);
                 InstallFailed(true);
                 return;
             }
@@ -452,13 +449,13 @@ namespace Install.Utilites
                 LogMessage.Write(string.Format("extracting 7z......"));
 
                 //解压
-                ZIP_7z copy = new ZIP_7z();
+                ZIP_7z zip = new ZIP_7z();
                 string DecompressError = "";
-                copy.ErrorEvent += err =>
+                zip.ErrorEvent += err =>
                   {
                       DecompressError += err;
                   };
-                if (copy.DeCompress(zipPath, InstallPath, 1))
+                if (zip.DeCompress(zipPath, InstallPath, 1))
                 {
                     this.IsInstallSuccess = true;
                     //增加卸载配置
@@ -476,8 +473,8 @@ namespace Install.Utilites
                     try
                     {
                         //写track.txt
-                        string v_u_id = TraceModule.GA4Service.Instance.PSource;
-                        File.WriteAllText(Path.Combine(InstallPath, "track.txt"), "t:" + v_u_id + "\nv:" + v_u_id);
+                        string source = TraceModule.GA4Service.Instance.PSource;
+                        File.WriteAllText(Path.Combine(InstallPath, "track.txt"), "t:" + source + "\nv:" + source);
                     }
                     catch (Exception)
                     {
@@ -640,13 +637,13 @@ namespace Install.Utilites
 
         private int _index;
 
-        private void RecordFile(string tp)
+        private void RecordFile(string path)
         {
             try
             {
                 this._rollBackList.Add(new RollBackModel()
                 {
-                    SourcePath = tp
+                    SourcePath = path
                 });
             }
             catch (Exception) { }
@@ -675,11 +672,11 @@ namespace Install.Utilites
                 }
             }
         }
-        private bool DownloadOrder(bool download, string zipPath, DownloadManager _configFile, Action<string> errorMsg)
+        private bool DownloadOrder(bool download, string zipPath, DownloadManager downloadManager, Action<string> errorMsg)
         {
             try
             {
-                string[] downloadUrl = _configFile.getTurnUrlList(LanguageTool.Language);
+                string[] downloadUrl = downloadManager.getTurnUrlList(LanguageTool.Language);
                 //准备适合当前语言的名称列表
                 int index = 0;
                 do
@@ -700,7 +697,7 @@ namespace Install.Utilites
                                                                                 TraceModule.Enum.EventAction.download_http_backup,
                                                                                 downloadUrl[index]);
                         }
-                        download = _configFile.DownloadFile(downloadUrl[index], zipPath, DownloadProgress);
+                        download = downloadManager.DownloadFile(downloadUrl[index], zipPath, DownloadProgress);
                     }
                     catch (Exception ex)
                     {
@@ -729,21 +726,19 @@ namespace Install.Utilites
             {
                 return false;
             }
-            string descName = Path.Combine(targetFolder, name);
-            if (File.Exists(descName))
+            string destPath = Path.Combine(targetFolder, name);
+            if (File.Exists(destPath))
             {
                 resFilestream.Dispose();
                 return true;
             }
-            using (var so = new FileStream(descName, FileMode.CreateNew, FileAccess.ReadWrite))
+            using (var output = new FileStream(destPath, FileMode.CreateNew, FileAccess.ReadWrite))
             {
-                var bts = new byte[1024 * 1024 * 20];
+                var buffer = new byte[1024 * 1024 * 20];
                 int length = 0;
-                long totalSize = 0;
-                while ((length = resFilestream.Read(bts, 0, bts.Length)) != 0)
+                while ((length = resFilestream.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    so.Write(bts, 0, length);
-                    totalSize += length;
+                    output.Write(buffer, 0, length);
                 }
             }
             resFilestream.Dispose();
@@ -754,23 +749,23 @@ namespace Install.Utilites
         {
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                MainView main = new MainView();
-                main.DataContext = new MainViewModel(main);
-                CacheTool.GetMainWindowViewModel().SwitchView(main);
+                MainView view = new MainView();
+                view.DataContext = new MainViewModel(view);
+                CacheTool.GetMainWindowViewModel().SwitchView(view);
             });
         }
         private void InstallFailed(bool isDownloadProgress)
         {
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                InstallingFailedView home = new InstallingFailedView();
-                home.DataContext = new InstallingFailedViewModel(isDownloadProgress);
-                CacheTool.GetMainWindowViewModel().SwitchView(home);
+                InstallingFailedView view = new InstallingFailedView();
+                view.DataContext = new InstallingFailedViewModel(isDownloadProgress);
+                CacheTool.GetMainWindowViewModel().SwitchView(view);
             });
         }
-        private void DownloadProgress(double arg1, long arg2, double arg3, string arg4)
+        private void DownloadProgress(double percent, long received, double speed, string speedText)
         {
-            EventProgress.Invoke(arg1);
+            EventProgress.Invoke(percent);
         }
 
         /// <summary>
@@ -889,22 +884,22 @@ namespace Install.Utilites
 
                 LogMessage.Write(string.Format("write registry......"));
                 var reg = WRegistry.Open(Microsoft.Win32.RegistryHive.LocalMachine);
-                var tmp = reg.OpenOrCreateKey("SOFTWARE\\calriVio\\FocuSee");
-                tmp.SetValue("Install_Dir", InstallPath, Microsoft.Win32.RegistryValueKind.String);
-                var tmp2 = reg.OpenOrCreateKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\FocuSee");
-                tmp2.SetValue("DisplayName", "FocuSee");
-                tmp2.SetValue("Publisher", "calriVio Inc.");
-                tmp2.SetValue("DisplayVersion", SoftwareConfig.GAVersion);
-                tmp2.SetValue("NoModify", 1, RegistryValueKind.DWord);
-                tmp2.SetValue("NoRepair", 1, RegistryValueKind.DWord);
-                tmp2.SetValue("DisplayIcon", this.InstallPath + "\\Setup.ico");
-                tmp2.SetValue("UninstallString", this.InstallPath + "\\uninstall.exe");
-                tmp2.SetValue("InstallLocation", this.InstallPath);
-                tmp2.SetValue("HelpLink", "https://focusee.calrivio.com/guide/basic-information.htm  ");
-                tmp2.SetValue("URLInfoAbout", "https://focusee.calrivio.com/");
-                tmp2.SetValue("URLUpdateInfo", "https://focusee.calrivio.com/");
-                var tmp3 = WRegistry.Open(Microsoft.Win32.RegistryHive.LocalMachine).OpenOrCreateKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers");
-                tmp3.SetValue(Path.Combine(this.InstallPath, "uninstall.exe"), "~ RUNASADMIN");
+                var appKey = reg.OpenOrCreateKey("SOFTWARE\\calriVio\\FocuSee");
+                appKey.SetValue("Install_Dir", InstallPath, Microsoft.Win32.RegistryValueKind.String);
+                var uninstallKey = reg.OpenOrCreateKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\FocuSee");
+                uninstallKey.SetValue("DisplayName", "FocuSee");
+                uninstallKey.SetValue("Publisher", "calriVio Inc.");
+                uninstallKey.SetValue("DisplayVersion", SoftwareConfig.GAVersion);
+                uninstallKey.SetValue("NoModify", 1, RegistryValueKind.DWord);
+                uninstallKey.SetValue("NoRepair", 1, RegistryValueKind.DWord);
+                uninstallKey.SetValue("DisplayIcon", this.InstallPath + "\\Setup.ico");
+                uninstallKey.SetValue("UninstallString", this.InstallPath + "\\uninstall.exe");
+                uninstallKey.SetValue("InstallLocation", this.InstallPath);
+                uninstallKey.SetValue("HelpLink", "https://focusee.calrivio.com/guide/basic-information.htm  ");
+                uninstallKey.SetValue("URLInfoAbout", "https://focusee.calrivio.com/");
+                uninstallKey.SetValue("URLUpdateInfo", "https://focusee.calrivio.com/");
+                var layersKey = WRegistry.Open(Microsoft.Win32.RegistryHive.LocalMachine).OpenOrCreateKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers");
+                layersKey.SetValue(Path.Combine(this.InstallPath, "uninstall.exe"), "~ RUNASADMIN");
             }
             catch (Exception)
             {
@@ -935,13 +930,13 @@ namespace Install.Utilites
             try
             {
                 var reg = WRegistry.Open(Microsoft.Win32.RegistryHive.CurrentUser);
-                var class1 = reg.OpenOrCreateKey(name);
-                var key1 = class1.OpenOrCreateKey("com.calrivio." + "FocuSee".ToLower() + ".oauthredirecturl");
-                key1.SetValue("", "URL:com.calrivio." + "FocuSee".ToLower() + ".oauthredirecturl");
-                key1.SetValue("URL Protocol", "");
-                var key11 = key1.OpenOrCreateKey("shell\\open\\command");
-                var str = "\"" + Path.Combine(this.InstallPath, "FocuSee.exe") + "\" \"%1\"";
-                key11.SetValue("", str);
+                var classesKey = reg.OpenOrCreateKey(name);
+                var protocolKey = classesKey.OpenOrCreateKey("com.calrivio." + "FocuSee".ToLower() + ".oauthredirecturl");
+                protocolKey.SetValue("", "URL:com.calrivio." + "FocuSee".ToLower() + ".oauthredirecturl");
+                protocolKey.SetValue("URL Protocol", "");
+                var commandKey = protocolKey.OpenOrCreateKey("shell\\open\\command");
+                var command = "\"" + Path.Combine(this.InstallPath, "FocuSee.exe") + "\" \"%1\"";
+                commandKey.SetValue("", command);
             }
             catch (Exception) { }
         }
@@ -958,25 +953,25 @@ namespace Install.Utilites
                 return false;
             }
 
-            var fg = Directory.GetFiles(InstallPath, "*.*", SearchOption.AllDirectories);
-            if (fg.Length != 0)
+            var files = Directory.GetFiles(InstallPath, "*.*", SearchOption.AllDirectories);
+            if (files.Length != 0)
                 Thread.Sleep(800);
-            foreach (var item2 in fg)
+            foreach (var file in files)
             {
                 try
                 {
-                    File.Delete(item2);
+                    File.Delete(file);
                 }
                 catch (Exception ex)
-                { LogMessage.Write("delete <" + item2 + ">: " + ex.Message); }
+                { LogMessage.Write("delete <" + file + ">: " + ex.Message); }
             }
 
 
-            foreach (var item2 in Directory.GetDirectories(InstallPath, "*", SearchOption.TopDirectoryOnly))
+            foreach (var directory in Directory.GetDirectories(InstallPath, "*", SearchOption.TopDirectoryOnly))
             {
                 try
                 {
-                    Directory.Delete(item2, true);
+                    Directory.Delete(directory, true);
                 }
                 catch (Exception) { }
             }

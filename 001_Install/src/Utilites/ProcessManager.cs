@@ -391,14 +391,14 @@ namespace Install.Utilites
 
             try
             {
-                var jsonResult = GetAllRunningProcessesInfo();
+                var allProcesses = GetAllRunningProcessesInfo();
 
-                foreach (var jsonResultElement in jsonResult)
+                foreach (var processInfo in allProcesses)
                 {
-                    if (!string.IsNullOrEmpty(jsonResultElement.Directory) &&
-                        jsonResultElement.Directory.Equals(directory, StringComparison.OrdinalIgnoreCase))
+                    if (!string.IsNullOrEmpty(processInfo.Directory) &&
+                        processInfo.Directory.Equals(directory, StringComparison.OrdinalIgnoreCase))
                     {
-                        result.Add(jsonResultElement);
+                        result.Add(processInfo);
                     }
                 }
             }

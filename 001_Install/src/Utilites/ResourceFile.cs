@@ -109,17 +109,17 @@ namespace Install.Utilites
         {
             try
             {
-                var entry = Assembly.GetExecutingAssembly();
+                var assembly = Assembly.GetExecutingAssembly();
                 // Matching uses the end of the full manifest name, and the first match wins, so a
                 // short name can pick a longer resource that ends the same way.
-                var fullName = entry.GetManifestResourceNames().FirstOrDefault(p => p.EndsWith(name, StringComparison.OrdinalIgnoreCase));
+                var fullName = assembly.GetManifestResourceNames().FirstOrDefault(p => p.EndsWith(name, StringComparison.OrdinalIgnoreCase));
 
                 if (fullName == null)
                 {
                     return null;
                 }
 
-                return entry.GetManifestResourceStream(fullName);
+                return assembly.GetManifestResourceStream(fullName);
             }
             catch (Exception ex)
             {

@@ -41,8 +41,6 @@ namespace Install.Utilites
             }
             for (int i = 0; i < arrText.Length; i++)
             {
-                Run run = new Run();
-                run.Text = arrText[i];
                 tb.Inlines.Add(arrText[i]);
                 if (i >= buttonText.Length || i >= action.Length || string.IsNullOrEmpty(buttonText[i]))
                 {
@@ -70,9 +68,9 @@ namespace Install.Utilites
 
         public static bool OpenWindowDialog(string Title, string Description, DialogButtonType dialogButton)
         {
-            ConfirmWindow home = new ConfirmWindow();
-            home.DataContext = new ConfirmWindowViewModel(Title, Description, dialogButton);
-            return home.ShowDialog().Value;
+            ConfirmWindow window = new ConfirmWindow();
+            window.DataContext = new ConfirmWindowViewModel(Title, Description, dialogButton);
+            return window.ShowDialog().Value;
         }
 
 

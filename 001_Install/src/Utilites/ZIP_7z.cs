@@ -298,9 +298,9 @@ namespace Install.Utilites
         /// <summary>
         /// 查看
         /// </summary>
-        /// <param name="romPath"></param>
+        /// <param name="archivePath"></param>
         /// <returns></returns>
-        public bool Completeness(string romPath)
+        public bool Completeness(string archivePath)
         {
             string exeFile = "7z.exe";
             // This check uses a separate x86_7z copy, not the 7z.exe that extraction uses.
@@ -308,12 +308,12 @@ namespace Install.Utilites
 
             // Characters that cmd.exe treats as special are refused, because the path is put into
             // a shell command line.
-            if (!string.IsNullOrEmpty(romPath) && romPath.IndexOfAny(new[] { '"', '%', '&', '|', '<', '>', '^', '\r', '\n' }) >= 0)
+            if (!string.IsNullOrEmpty(archivePath) && archivePath.IndexOfAny(new[] { '"', '%', '&', '|', '<', '>', '^', '\r', '\n' }) >= 0)
             {
                 return false;
             }
            
-            string arguments = "\"" + tool7z + "\" t \"" + romPath + "\"  test";
+            string arguments = "\"" + tool7z + "\" t \"" + archivePath + "\"  test";
             string cmdout = ExecuteCmd(arguments);
             return cmdout.Contains("Everything is Ok");
         }
@@ -326,7 +326,7 @@ namespace Install.Utilites
         /// <returns></returns>
         public string ExecuteCmd(string cmd)
         {
-            Process pc = new Process
+            Process process = new Process
             {
                 StartInfo =
                 {
@@ -339,19 +339,19 @@ namespace Install.Utilites
                 }
             };
 
-            pc.Start();
+            process.Start();
             // "&exit" makes cmd end after the command, so ReadToEnd can reach end of stream.
-            pc.StandardInput.WriteLine(cmd + "&exit");
-            pc.StandardInput.AutoFlush = true;
-            string outPut = pc.StandardOutput.ReadToEnd();
+            process.StandardInput.WriteLine(cmd + "&exit");
+            process.StandardInput.AutoFlush = true;
+            string outPut = process.StandardOutput.ReadToEnd();
             Trace.TraceInformation(string.Format("7z Completeness : {0}", outPut));
             // stderr is read only after stdout ends; heavy stderr output could fill its pipe and
             // block first.
-            string outError = pc.StandardError.ReadToEnd();
+            string outError = process.StandardError.ReadToEnd();
             Trace.TraceInformation(string.Format("7z error : {0}", outError));
 
-            pc.WaitForExit();
-            pc.Close();
+            process.WaitForExit();
+            process.Close();
             return outPut;
         }
 

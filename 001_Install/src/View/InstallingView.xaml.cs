@@ -51,32 +51,32 @@ namespace Install.View
             // Fade length in seconds; it must stay below the 3-second timer interval or fades
             // overlap.
             var duration = 1;
-            FrameworkElement from1 = AD1;
-            FrameworkElement to1 = AD2;
+            FrameworkElement fromPanel = AD1;
+            FrameworkElement toPanel = AD2;
             switch (ADid)
             {
                 case 1:
 
-                    from1 = AD1;
-                    to1 = AD2;
+                    fromPanel = AD1;
+                    toPanel = AD2;
                     ADid += 1;
                     break;
                 case 2:
 
-                    from1 = AD2;
-                    to1 = AD3;
+                    fromPanel = AD2;
+                    toPanel = AD3;
                     ADid += 1;
                     break;
                 case 3:
 
-                    from1 = AD3;
-                    to1 = AD4;
+                    fromPanel = AD3;
+                    toPanel = AD4;
                     ADid += 1;
                     break;
                 case 4:
 
-                    from1 = AD4;
-                    to1 = AD1;
+                    fromPanel = AD4;
+                    toPanel = AD1;
                     ADid = 1;
                     break;
             }
@@ -93,7 +93,7 @@ namespace Install.View
             };
             keyFrame.EasingFunction = GetEasingFunction();
             anim0.KeyFrames.Add(keyFrame);
-            Storyboard.SetTarget(anim0, from1);
+            Storyboard.SetTarget(anim0, fromPanel);
             Storyboard.SetTargetProperty(anim0, new PropertyPath(UIElement.OpacityProperty));
             s.Children.Add(anim0);
             var anim1 = new DoubleAnimationUsingKeyFrames();
@@ -104,7 +104,7 @@ namespace Install.View
             };
             keyFrame1.EasingFunction = GetEasingFunction();
             anim1.KeyFrames.Add(keyFrame1);
-            Storyboard.SetTarget(anim1, from1);
+            Storyboard.SetTarget(anim1, fromPanel);
             Storyboard.SetTargetProperty(anim1, new PropertyPath(UIElement.OpacityProperty));
             s.Children.Add(anim1);
             var anim2 = new DoubleAnimationUsingKeyFrames();
@@ -116,7 +116,7 @@ namespace Install.View
             };
             keyFrame2.EasingFunction = GetEasingFunction();
             anim2.KeyFrames.Add(keyFrame2);
-            Storyboard.SetTarget(anim2, to1);
+            Storyboard.SetTarget(anim2, toPanel);
             Storyboard.SetTargetProperty(anim2, new PropertyPath(UIElement.OpacityProperty));
             s.Children.Add(anim2);
             var anim3 = new DoubleAnimationUsingKeyFrames();
@@ -127,7 +127,7 @@ namespace Install.View
             };
             keyFrame3.EasingFunction = GetEasingFunction();
             anim3.KeyFrames.Add(keyFrame3);
-            Storyboard.SetTarget(anim3, to1);
+            Storyboard.SetTarget(anim3, toPanel);
             Storyboard.SetTargetProperty(anim3, new PropertyPath(UIElement.OpacityProperty));
             s.Children.Add(anim3);
             s.Begin();
@@ -137,11 +137,10 @@ namespace Install.View
         /// </summary>
         private IEasingFunction GetEasingFunction()
         {
-            var easingFunction = new CubicEase
+            return new CubicEase
             {
                 EasingMode = EasingMode.EaseInOut
             };
-            return easingFunction;
         }
     }
 }
