@@ -49,7 +49,7 @@ namespace Install.Utilites
         /// Percentage reached by the simulated progress before file deletion starts; file deletion
         /// covers the range from here to 99.
         /// </summary>
-        private double progress1 = 20;
+        private double deleteStartProgress = 20;
 
         public void Uninstall(bool fromInstall)
         {
@@ -86,13 +86,13 @@ namespace Install.Utilites
             }
 
             {
-                double size = 0;
+                double progress = 0;
                 // At 50 ms a step, climbing to 20 takes about one second.
-                while (size < progress1)
+                while (progress < deleteStartProgress)
                 {
                     Thread.Sleep(50);
-                    size += 1;
-                    EventProgress?.Invoke(size);
+                    progress += 1;
+                    EventProgress?.Invoke(progress);
                 }
             }
 
@@ -120,8 +120,8 @@ namespace Install.Utilites
             {
                 var reg = WRegistry.Open(RegistryHive.LocalMachine);
                 var key = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + SoftwareConfig.SoftwareName);
-                var unistallPath = key?.GetValue("InstallLocation");
-                InstallPath = unistallPath?.ToString();
+                var installLocation = key?.GetValue("InstallLocation");
+                InstallPath = installLocation?.ToString();
             }
             catch (Exception ex)
             {
@@ -166,17 +166,17 @@ namespace Install.Utilites
             {
                 var reg = WRegistry.Open(RegistryHive.LocalMachine);
 
-                var sub1 = reg.OpenKey(@"SOFTWARE\calriVio");
-                sub1?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
+                var companyKey = reg.OpenKey(@"SOFTWARE\calriVio");
+                companyKey?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
 
-                var sub2 = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
-                sub2?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
+                var uninstallKey = reg.OpenKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+                uninstallKey?.DeleteSubKeyTree(SoftwareConfig.SoftwareName);
 
-                var sub3 = reg.OpenKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers");
+                var layersKey = reg.OpenKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers");
                 // AppCompatFlags values are named by full exe path, so they must match InstallPath
                 // exactly.
-                sub3?.DeleteValue(Path.Combine(InstallPath, SoftwareConfig.StartupExeName));
-                sub3?.DeleteValue(Path.Combine(InstallPath, "uninstall.exe"));
+                layersKey?.DeleteValue(Path.Combine(InstallPath, SoftwareConfig.StartupExeName));
+                layersKey?.DeleteValue(Path.Combine(InstallPath, "uninstall.exe"));
             }
             catch (Exception ex)
             {
@@ -217,11 +217,11 @@ namespace Install.Utilites
             var files = Directory.GetFiles(InstallPath, "*.*", SearchOption.AllDirectories);
             LogMessage.Write(string.Format("delete file count: {0}", files.Length));
 
-            double val = progress1;
+            double progress = deleteStartProgress;
             // The span of 79 is spread over the files, e.g. 158 files gives 0.5 per file. An empty
             // directory divides by zero and gives Infinity, but 100 is still reported after the
             // loop.
-            double step = (99 - progress1) / files.Length;
+            double step = (99 - deleteStartProgress) / files.Length;
 
             foreach (var f in files)
             {
@@ -233,8 +233,8 @@ namespace Install.Utilites
                 {
                     DeleteFile(f);
                 }
-                val += step;
-                EventProgress?.Invoke((int)val);
+                progress += step;
+                EventProgress?.Invoke((int)progress);
             }
 
             EventProgress?.Invoke(100);

@@ -61,9 +61,9 @@ namespace Uninstall.Utilites.Tracing
                 return;
             byte[] rawAssembly;
 
-            using (BinaryReader bw = new BinaryReader(stream))
+            using (BinaryReader reader = new BinaryReader(stream))
             {
-                rawAssembly = bw.ReadBytes((int)stream.Length);
+                rawAssembly = reader.ReadBytes((int)stream.Length);
             }
 
             _json = Assembly.Load(rawAssembly);
@@ -119,10 +119,9 @@ namespace Uninstall.Utilites.Tracing
                 return String.Empty;
 
             // Invoke has a static target, so the instance argument is ignored.
-            var result = _json.GetType("Newtonsoft.Json.JsonConvert")
+            return _json.GetType("Newtonsoft.Json.JsonConvert")
                 .GetMethod("SerializeObject", new Type[] { typeof(object) })
                 .Invoke(_json, new object[] { obj })?.ToString();
-            return result;
         }
 
         private void CommitToGA4(string postData)
@@ -155,7 +154,6 @@ namespace Uninstall.Utilites.Tracing
                 // Non-success codes throw WebException here, and it is caught, traced and its
                 // response closed, so failures never reach callers.
                 response = request.GetResponse() as HttpWebResponse;
-                var strCode = response.StatusCode.ToString();
                 string charSet = response.CharacterSet;
                 Encoding encoding = Encoding.UTF8;
                 if (!string.IsNullOrEmpty(charSet))

@@ -120,17 +120,17 @@ namespace Uninstall.Utilites.Tracing
             string version = "";
             try
             {
-                ManagementClass aMC = new ManagementClass("Win32_OperatingSystem");
-                ManagementObjectCollection colOSes = aMC.GetInstances();
-                if (colOSes != null)
+                ManagementClass osClass = new ManagementClass("Win32_OperatingSystem");
+                ManagementObjectCollection osInstances = osClass.GetInstances();
+                if (osInstances != null)
                 {
-                    foreach (ManagementObject PC in colOSes)
+                    foreach (ManagementObject os in osInstances)
                     {
                         try
                         {
                             // Only the first instance is read; a missing or null property is
                             // logged and leaves the result empty.
-                            version = PC[key].ToString();
+                            version = os[key].ToString();
                             break;
                         }
                         catch (Exception ex)

@@ -126,7 +126,7 @@ namespace Uninstall.ViewModel.Question
 
         void OnSubmit(object obj)
         {
-            bool flag = false;
+            bool hasFeedback = false;
 
             // Builds a form-style value in which "%26" is the URL-encoded '&'. For example,
             // checking questions 1 and 3 gives "selectIndex=1%263".
@@ -148,7 +148,7 @@ namespace Uninstall.ViewModel.Question
                             // Only questions 1 to 4 go into the plain-text feedback. Each one is
                             // followed by a comma that is removed before sending.
                             selectSB.Append($"Q{item.Index},");
-                            flag = true;
+                            hasFeedback = true;
                             break;
                         default:
                             break;
@@ -212,14 +212,14 @@ namespace Uninstall.ViewModel.Question
             }
 
             {//提交所选项
-                var dir = new System.Collections.Generic.Dictionary<string, string>();
-                dir.Add("answer", answerIndexs ?? "");
-                dir.Add("lang", Utilites.LanguageTool.Language);
-                dir.Add("topic", "Vozard uninstall");
-                dir.Add("source", "Win");
+                var form = new System.Collections.Generic.Dictionary<string, string>();
+                form.Add("answer", answerIndexs ?? "");
+                form.Add("lang", Utilites.LanguageTool.Language);
+                form.Add("topic", "Vozard uninstall");
+                form.Add("source", "Win");
                 // The plain-text feedback is sent only when one of questions 1 to 4 was checked.
                 // The answer submission below is sent either way.
-                if (flag)
+                if (hasFeedback)
                 {
                     // Removes the trailing comma. For example, "Selected: Q1,Q3," becomes
                     // "Selected: Q1,Q3".
@@ -234,7 +234,7 @@ namespace Uninstall.ViewModel.Question
 
                 }
 
-                ServiceAPI.Submit(dir);
+                ServiceAPI.Submit(form);
             }
 
 

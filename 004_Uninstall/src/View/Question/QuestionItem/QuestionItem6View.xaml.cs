@@ -13,7 +13,7 @@ namespace Uninstall.View.Question.QuestionItem
         /// <summary>
         /// Sub-answer codes such as "6_1", added in the order the boxes are checked.
         /// </summary>
-        List<string> _dic = new List<string>();
+        List<string> _selectedCodes = new List<string>();
         public QuestionItem6View()
         {
             InitializeComponent();
@@ -26,8 +26,7 @@ namespace Uninstall.View.Question.QuestionItem
         /// </summary>
         public List<string> OnSelected()
         {
-            List<string> list = new List<string>();
-            return _dic;
+            return _selectedCodes;
         }
 
         /// <summary>
@@ -52,29 +51,29 @@ namespace Uninstall.View.Question.QuestionItem
         {
             if (sender is CheckBox chk)
             {
-                string name = chk.Name.ToString();
+                string name = chk.Name;
                 switch (name)
                 {
                     case "Q6_1":
-                        _dic.Add("6_1");
+                        _selectedCodes.Add("6_1");
                         break;
                     case "Q6_2":
-                        _dic.Add("6_2");
+                        _selectedCodes.Add("6_2");
                         break;
                     case "Q6_3":
-                        _dic.Add("6_3");
+                        _selectedCodes.Add("6_3");
                         break;
                     case "Q6_4":
-                        _dic.Add("6_4");
+                        _selectedCodes.Add("6_4");
                         break;
                     case "Q6_5":
-                        _dic.Add("6_5");
+                        _selectedCodes.Add("6_5");
                         break;
                     case "Q6_6":
-                        _dic.Add("6_6");
+                        _selectedCodes.Add("6_6");
                         break;
                     case "Q6_7":
-                        _dic.Add("6_7");
+                        _selectedCodes.Add("6_7");
                         break;
                     default:
                         break;
@@ -89,7 +88,7 @@ namespace Uninstall.View.Question.QuestionItem
         {
             if (sender is CheckBox chk)
             {
-                _dic.Remove(chk.Name.Substring(1));
+                _selectedCodes.Remove(chk.Name.Substring(1));
             }
         }
 

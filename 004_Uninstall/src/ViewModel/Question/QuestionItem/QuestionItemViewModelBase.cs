@@ -64,9 +64,9 @@ namespace Uninstall.ViewModel.Question.QuestionItem
         {
             // The command parameter must be the name of a CheckedType member. A null or unknown
             // name makes Enum.Parse throw.
-            CheckedType temp = (CheckedType)Enum.Parse(typeof(CheckedType), obj?.ToString());
-            LastCheckedType = temp;
-            OnReasonChanged(temp);
+            CheckedType checkedType = (CheckedType)Enum.Parse(typeof(CheckedType), obj?.ToString());
+            LastCheckedType = checkedType;
+            OnReasonChanged(checkedType);
         }
         public virtual bool IsCurrentQuestionAvailable()
         {
