@@ -32,9 +32,9 @@ namespace Tests
         [Fact]
         public void CountryAnswerIsReadByItsFieldNameAndBadAnswersGiveNothing()
         {
-            Assert.Equal("Germany", GA4Core.DeserializeObject<IPResult1>("{\"ip\":\"1.2.3.4\",\"country_name\":\"Germany\"}").country);
-            Assert.Equal("Invalid key", GA4Core.DeserializeObject<IPResult1>("{\"message\":\"Invalid key\"}").message);
-            Assert.Null(GA4Core.DeserializeObject<IPResult1>("<html>"));
+            Assert.Equal("Germany", GA4Core.DeserializeObject<IPResult>("{\"ip\":\"1.2.3.4\",\"country_name\":\"Germany\"}").country);
+            Assert.Equal("Invalid key", GA4Core.DeserializeObject<IPResult>("{\"message\":\"Invalid key\"}").message);
+            Assert.Null(GA4Core.DeserializeObject<IPResult>("<html>"));
         }
     }
 }

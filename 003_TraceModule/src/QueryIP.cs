@@ -36,7 +36,7 @@ namespace TraceModule
                         {
                             request = string.Format(query_api_ip, query_key, ip);
                         }
-                        HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.CreateHttp(request);
+                        HttpWebRequest httpWebRequest = WebRequest.CreateHttp(request);
                         httpWebRequest.Timeout = 10000;//10秒访问超时
                         httpWebRequest.Method = "GET";
                         httpWebRequest.ContentType = "application/json";
@@ -52,7 +52,7 @@ namespace TraceModule
                             {
                                 using (StreamReader streamReader = new StreamReader(stream, encode))
                                 {
-                                    IPResult1 response = GA4Core.DeserializeObject<IPResult1>(streamReader.ReadToEnd());
+                                    IPResult response = GA4Core.DeserializeObject<IPResult>(streamReader.ReadToEnd());
                                     // A response carrying a message is treated as a service error
                                     // and leaves country unset.
                                     if (response != null && response.message == null)
